@@ -384,13 +384,23 @@ namespace PersonifyConnector
 		//***************************************************************************
 		public static string SendResetUsernameToEmail(string email, string returnurl)
 		{
-			return "Failed";
+			SSOLoginWS.service sso = new SSOLoginWS.service();
+
+			sso.Url = SSOWebReferenceURL;
+
+			string vendorToken = GetVendorToken(returnurl);
+			bool result = sso.SSOSendUsernameReset(VendorUserName, VendorPassword, email, VendorIdentifier, vendorToken);
+			if (result)
+				return "Success";
+			else
+				return "Failed";
 		}
 
 		//***************************************************************************
 		public static bool isStaff(string MasterCustomerId, int SubCustomerId)
 		{
 			IMServiceWS.IMService service = new IMServiceWS.IMService();
+			service.Url = IMSWebReferenceURL;
 			IMServiceWS.IMSCustomerRoleGetResult result = service.IMSCustomerRoleGetByTimssCustomerId(VendorUserName, VendorPassword, MasterCustomerId + "|" + SubCustomerId.ToString());
 			if (result != null && result.CustomerRoles != null && result.CustomerRoles.Any(x => x.Value == "Employee"))
 				return true;
