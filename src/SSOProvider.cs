@@ -123,7 +123,7 @@ namespace PersonifyConnector
 				ms = new MemoryStream(text.Length);
 				cstream = new CryptoStream(ms, sra.CreateEncryptor(FromHexaDecimal(password), FromHexaDecimal(block)), CryptoStreamMode.Write);
 
-				System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+				System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
 				byte[] data = encoding.GetBytes(text);
 
 				cstream.Write(data, 0, data.Length);
@@ -228,7 +228,7 @@ namespace PersonifyConnector
 			sso.Url = SSOWebReferenceURL;
 			SSOLoginWS.SSOCustomerTokenIsValidResult result = sso.SSOCustomerTokenIsValid(VendorUserName, VendorPassword, ct);
 			SSOLoginWS.CustomerTokenDecryptResult customerTokenDecryptResult = sso.CustomerTokenDecrypt(VendorUserName, VendorPassword, VendorBlock, ct);
-			if (customerTokenDecryptResult != null && !string.IsNullOrEmpty(customerTokenDecryptResult.CustomerToken))
+			if (result != null && result.Result && customerTokenDecryptResult != null && !string.IsNullOrEmpty(customerTokenDecryptResult.CustomerToken))
 			{
 				return customerTokenDecryptResult.CustomerToken;
 			}
@@ -372,6 +372,8 @@ namespace PersonifyConnector
 		public static string SendResetPasswordToEmail(string email, string returnurl)
 		{
 			SSOLoginWS.service sso = new SSOLoginWS.service();
+
+			sso.Url = SSOWebReferenceURL;
 
 			string vendorToken = GetVendorToken(returnurl);
 			bool result = sso.SSOSendPasswordReset(VendorUserName, VendorPassword, email, VendorIdentifier, vendorToken);

@@ -105,6 +105,7 @@ namespace PersonifyConnector.Tests
 
 			SSOProvider.LogoutUser(ct);
 			Assert.Null(SSOProvider.TIMSSCustomerIdentifierGet(ct));
+			Assert.Null(SSOProvider.CustomerTokenDecrypt(ct));
 		}
 
 		[Fact]
