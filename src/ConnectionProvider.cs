@@ -14,8 +14,7 @@ namespace PersonifyConnector
 
         public static ISeatInformationProvider GetSeatInformation()
         {
-            SeatInformation si = null;
-            si = new SeatInformation();
+            SeatInformation si = new SeatInformation();
             si.AssociationName = ConfigurationManager.AppSettings["AssociationName"];
             si.EnvironmentName = ConfigurationManager.AppSettings["EnvironmentName"];
             si.AppTypeName = ConfigurationManager.AppSettings["AppTypeName"];
@@ -24,8 +23,7 @@ namespace PersonifyConnector
             si.Login = ConfigurationManager.AppSettings["Login"];
             string password = ConfigurationManager.AppSettings["Password"];
 
-            var myProvider = new StaticSeatInformationProvider(si, password);
-            return myProvider;
+            return new StaticSeatInformationProvider(si, password);
         }
     }
 }
