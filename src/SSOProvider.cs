@@ -171,11 +171,11 @@ namespace PersonifyConnector
 				}
 
 				int end = hexadecimal.Length;
-				byte[] bytes = new byte[Convert.ToInt32(end / 2)];
+				byte[] bytes = new byte[end / 2];
 				for (int i = 0; i <= end - 2; i += 2)
 				{
 					string byteAsHexaDecimal = hexadecimal.Substring(i, 2);
-					bytes[Convert.ToInt32(i / 2)] = Convert.ToByte(byteAsHexaDecimal, 16);
+					bytes[i / 2] = Convert.ToByte(byteAsHexaDecimal, 16);
 				}
 
 				return bytes;
@@ -365,7 +365,7 @@ namespace PersonifyConnector
 
 			sso.Url = SSOWebReferenceURL;
 
-			SSOLoginWS.SSOCustomerLogoutResult result = sso.SSOCustomerLogout(VendorUserName, VendorPassword, ct);
+			sso.SSOCustomerLogout(VendorUserName, VendorPassword, ct);
 		}
 
 		//***************************************************************************
